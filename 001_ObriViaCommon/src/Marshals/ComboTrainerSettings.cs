@@ -1,0 +1,12 @@
+using System;
+
+namespace ObriVia.Common.Marshals
+{
+    /// <summary>
+    /// Passed by reference over remoting. Active starts false.
+    /// </summary>
+    public class ComboTrainerSettings : MarshalByRefObject
+    {
+        public bool Active { get; set; }
+    }
+}
