@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using ObriVia.Common.Marshals;
 using ObriVia.Common.Messages;
+using TestEvent = ObriVia.Common.Utilities.TestEvent;
+using ToggleHitboxViewerEvent = ObriVia.Common.Utilities.ToggleHitboxViewerEvent;
 using JetBrains.Annotations;
 
 namespace ObriVia.Common
@@ -70,6 +72,7 @@ namespace ObriVia.Common
         public void WriteConsole(string message)
         {
             var threadId = Thread.CurrentThread.ManagedThreadId.ToString();
+            Console.WriteLine("[{0}] {1}", threadId, message);
         }
 
 
@@ -81,6 +84,7 @@ namespace ObriVia.Common
         public void WriteConsole(string format, params object[] args)
         {
             var threadId = Thread.CurrentThread.ManagedThreadId.ToString();
+            Console.WriteLine("[{0}] {1}", threadId, string.Format(format, args));
         }
 
         /// <summary>
@@ -92,6 +96,7 @@ namespace ObriVia.Common
         public void WriteConsole(IFormatProvider provider, string format, params object[] args)
         {
             var threadId = Thread.CurrentThread.ManagedThreadId.ToString();
+            Console.WriteLine("[{0}] {1}", threadId, string.Format(provider, format, args));
         }
 
         /// <summary>
@@ -101,6 +106,7 @@ namespace ObriVia.Common
         public void WriteConsole(object message)
         {
             var threadId = Thread.CurrentThread.ManagedThreadId.ToString();
+            Console.WriteLine("[{0}] {1}", threadId, message);
         }
 
 

@@ -1,5 +1,6 @@
 using System;
 using ObriVia.Common.Messages;
+using ObriVia.Common.Utilities;
 
 namespace ObriVia.Common
 {

@@ -1,4 +1,5 @@
 using ObriVia.Common.Messages;
+using ObriVia.Common.Utilities;
 
 namespace ObriVia.Common
 {

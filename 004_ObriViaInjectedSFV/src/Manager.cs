@@ -14,6 +14,7 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
 using System.Threading;
 using EasyHook;
+using ObriVia.Common;
 using ObriVia.Common.Messages;
 using ObriVia.Common.Utilities;
 using ObriVia.Injected.SFV.Features.BoxViewer;
@@ -63,6 +64,7 @@ namespace ObriVia.Injected.SFV
             BaseHook<SpeedControlHandler>.Init(this);
             BaseHook<PlayerStatusHandler>.Init(this);
             BaseHook<FrameCounterHandler>.Init(this);
+            BaseHook<PlayerPositionHandler>.Init(this);
             Communication.WriteLine("Finished InitialiseHandlers");
         }
         public void Initialise()
@@ -153,20 +155,20 @@ namespace ObriVia.Injected.SFV
                 var hitbox = _interface.BoxViewerSettings.HitBoxColorSettings;
                 // After the first two positional arguments, colours are matched by parameter name,
                 // some from hit-box settings and some from hurt-box settings. hitbox.Hazard feeds
-                // both the second argument and unk5.
+                // both the hazard filling and the hazard line.
                 Drawing.UpdateColors(
                     hurtbox.Unk4,
                     hitbox.Hazard,
-                    unk5: hitbox.Hazard,
-                    hurt: hurtbox.Hurt,
-                    unk3Hit: hurtbox.Unk3,
-                    projectile: hitbox.Projectile,
-                    projInvulnerable: hurtbox.ProjInvulnerable,
-                    trigger: hitbox.Proximity,
-                    strike: hitbox.Strike,
-                    hitInvulnerable: hurtbox.HitInvulnerable,
-                    throwInv: hurtbox.Grab,
-                    throwHit: hitbox.Grab
+                    hazardLineColor: hitbox.Hazard,
+                    hurtBoxColor: hurtbox.Hurt,
+                    physicsBoxColor: hurtbox.Unk3,
+                    projectileHitBoxColor: hitbox.Projectile,
+                    projectileInvulnerableColor: hurtbox.ProjInvulnerable,
+                    proximityBoxColor: hitbox.Proximity,
+                    strikeHitBoxColor: hitbox.Strike,
+                    strikeInvulnerableColor: hurtbox.HitInvulnerable,
+                    throwHurtBoxColor: hurtbox.Grab,
+                    throwHitBoxColor: hitbox.Grab
                 );
             }
 
@@ -210,7 +212,13 @@ namespace ObriVia.Injected.SFV
             }
         }
 
-        public void ToggleHitboxViewerCalledProxyHandler(){}
+        /// <summary>
+        /// Flips the host's box viewer setting, which the next Step hands to the box viewer.
+        /// </summary>
+        public void ToggleHitboxViewerCalledProxyHandler()
+        {
+            _interface.BoxViewerSettings.Active = !_interface.BoxViewerSettings.Active;
+        }
 
         public Manager(RemoteHooking.IContext inContext, string inChannelName)
         {
@@ -229,10 +237,11 @@ namespace ObriVia.Injected.SFV
                     ["portName"] = inChannelName + Guid.NewGuid().ToString("N")
                 };
 
-            // TypeFilterLevel.Low is the stricter of .NET Remoting's two deserialization levels.
+            // The host calls back with a TestMessage, which is passed by reference, and only
+            // TypeFilterLevel.Full lets a reference (ObjRef) be deserialized.
             var providerSettings = new BinaryServerFormatterSinkProvider
             {
-                TypeFilterLevel = TypeFilterLevel.Low
+                TypeFilterLevel = TypeFilterLevel.Full
             };
 
             _clientServerChannel = new IpcServerChannel(channelProperties, providerSettings);

@@ -85,6 +85,20 @@ namespace ObriVia.Common.Utilities
 
         public static void UpdateColors(Color? armoredColor = null, Color? hazardFillingColor = null, Color? hazardLineColor = null, Color? hurtBoxColor = null, Color? physicsBoxColor = null, Color? projectileHitBoxColor = null, Color? projectileInvulnerableColor = null, Color? proximityBoxColor = null, Color? strikeHitBoxColor = null, Color? strikeInvulnerableColor = null, Color? textColor = null, Color? throwHitBoxColor = null, Color? throwHurtBoxColor = null)
         {
+            // Each colour given replaces its field; a colour left out keeps the one in use.
+            ArmoredColor = armoredColor ?? ArmoredColor;
+            HazardFillingColor = hazardFillingColor ?? HazardFillingColor;
+            HazardLineColor = hazardLineColor ?? HazardLineColor;
+            HurtBoxColor = hurtBoxColor ?? HurtBoxColor;
+            PhysicsBoxColor = physicsBoxColor ?? PhysicsBoxColor;
+            ProjectileHitBoxColor = projectileHitBoxColor ?? ProjectileHitBoxColor;
+            ProjectileInvulnerableColor = projectileInvulnerableColor ?? ProjectileInvulnerableColor;
+            ProximityBoxColor = proximityBoxColor ?? ProximityBoxColor;
+            StrikeHitBoxColor = strikeHitBoxColor ?? StrikeHitBoxColor;
+            StrikeInvulnerableColor = strikeInvulnerableColor ?? StrikeInvulnerableColor;
+            TextColor = textColor ?? TextColor;
+            ThrowHitBoxColor = throwHitBoxColor ?? ThrowHitBoxColor;
+            ThrowHurtBoxColor = throwHurtBoxColor ?? ThrowHurtBoxColor;
         }
 
         /// <summary>

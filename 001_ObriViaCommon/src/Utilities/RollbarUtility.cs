@@ -17,7 +17,7 @@ namespace ObriVia.Common.Utilities
     public static class RollbarUtility
     {
         /// <summary>
-        /// Rollbar api endpoint
+        /// Rollbar api endpoint, unless the ROLLBAR_ENDPOINT environment variable names another.
         /// </summary>
         private const string RollbarApiEndpoint = "https://api.rollbar.com/api/1/item/";
         /// <summary>
@@ -150,7 +150,7 @@ namespace ObriVia.Common.Utilities
                     var msg = payload.RollbarData.Body.Message == null ? payload.RollbarData.Body.Trace.Exception.Message : payload.RollbarData.Body.Message?.Body;
                     return new RollbarResponse
                     {
-                        Message = webClient.UploadString(new Uri(RollbarApiEndpoint), "POST", payload.ToJson()),
+                        Message = webClient.UploadString(new Uri(Environment.GetEnvironmentVariable("ROLLBAR_ENDPOINT") ?? RollbarApiEndpoint), "POST", payload.ToJson()),
                         StatusCode = RollbarResponseCode.Success
                     };
                 }

@@ -25,12 +25,12 @@ public class PlayerStatusHandler : BaseHook<PlayerStatusHandler>
 	{
 		if (_playerStatus == null)
 		{
-			Communication.WriteLine("Creating CameraControl function.");
+			Communication.WriteLine("Creating PlayerStatus function.");
 			_playerStatus =
 				Marshal.GetDelegateForFunctionPointer(new IntPtr(BytesAndAddresses.PlayerStatusAddress),
 					typeof(DPlayerStatus)) as DPlayerStatus;
 
-			Communication.WriteLine("CameraControl function created.");
+			Communication.WriteLine("PlayerStatus function created.");
 		}
 
 		// If the delegate could not be created, 0 is returned without calling the game's function

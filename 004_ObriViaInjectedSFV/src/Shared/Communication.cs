@@ -6,6 +6,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using ObriVia.Common;
 using ObriVia.Common.Utilities;
 
 namespace ObriVia.Injected.SFV.Shared;

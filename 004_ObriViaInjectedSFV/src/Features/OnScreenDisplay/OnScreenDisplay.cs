@@ -12,6 +12,7 @@ using SlimDX;
 using SlimDX.Direct3D11;
 using System;
 using System.Drawing;
+using Utilities = ObriVia.Common.Utilities;
 
 namespace ObriVia.Injected.SFV.Features.OnScreenDisplay
 {

@@ -30,13 +30,13 @@ namespace ObriVia.Injected.SFV.Features.TechToSpeech
             {
                 if (!_active && value)
                 {
-                    Communication.WriteLine("Activating On Screen Display");
+                    Communication.WriteLine("Activating Tech To Speech");
                     FrameCounterHandler.FrameCounterCalled += FrameCounter_FrameCounterCalled;
                     FrameAdvantageHandler.FrameAdvantageCalled += FrameAdvantage_FrameAdvantageCalled;
                 }
                 if (_active && !value)
                 {
-                    Communication.WriteLine("Deactivating On Screen Display");
+                    Communication.WriteLine("Deactivating Tech To Speech");
                     FrameCounterHandler.FrameCounterCalled -= FrameCounter_FrameCounterCalled;
                     FrameAdvantageHandler.FrameAdvantageCalled -= FrameAdvantage_FrameAdvantageCalled;
                 }
