@@ -59,19 +59,17 @@ namespace EasyHook
 
         public IntPtr TargetAddress { get; }
         public Delegate Callback { get; }
-        public object Context { get; }
         public HookAccessControl ThreadACL { get; } = new HookAccessControl();
 
-        private LocalHook(IntPtr targetAddress, Delegate callback, object context)
+        private LocalHook(IntPtr targetAddress, Delegate callback)
         {
             TargetAddress = targetAddress;
             Callback = callback;
-            Context = context;
         }
 
         public static LocalHook Create(IntPtr targetAddress, Delegate callback, object callback_context)
         {
-            var hook = new LocalHook(targetAddress, callback, callback_context);
+            var hook = new LocalHook(targetAddress, callback);
             lock (Hooks)
             {
                 Hooks.Add(hook);

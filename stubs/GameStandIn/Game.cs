@@ -75,6 +75,7 @@ namespace GameStandIn
         private readonly List<Delegate> _ownFunctions = new List<Delegate>();
         private readonly HashSet<string> _wired = new HashSet<string>();
         private Assembly _injected;
+        private Thread _run;
         private int _played;
         private Frame _frame;
 
@@ -112,7 +113,18 @@ namespace GameStandIn
             var entryPointType = _injected.GetExportedTypes().First(type => typeof(IEntryPoint).IsAssignableFrom(type));
             var context = new Context { HostPID = hostPid };
             var entryPoint = Activator.CreateInstance(entryPointType, context, channelName);
-            new Thread(() => entryPointType.GetMethod("Run").Invoke(entryPoint, new object[] { context, channelName })) { IsBackground = true }.Start();
+            _run = new Thread(() =>
+            {
+                try
+                {
+                    entryPointType.GetMethod("Run").Invoke(entryPoint, new object[] { context, channelName });
+                }
+                catch (TargetInvocationException e)
+                {
+                    Console.WriteLine("game: the injected Run ended: " + e.InnerException?.Message);
+                }
+            }) { IsBackground = true };
+            _run.Start();
         }
 
         /// <summary>
@@ -259,7 +271,8 @@ namespace GameStandIn
 
         /// <summary>
         /// GameStandIn CHANNEL LIBRARY FRAMES HOSTPID: plays the frames until its standard input
-        /// closes, as it does when the host ends.
+        /// closes, as it does when the host ends, and then gives the injected Run a few seconds to
+        /// notice that the host is gone and end.
         /// </summary>
         public static void Main(string[] args)
         {
@@ -267,6 +280,7 @@ namespace GameStandIn
             new Thread(() =>
             {
                 Console.In.ReadToEnd();
+                game._run?.Join(5000);
                 Environment.Exit(0);
             }) { IsBackground = true }.Start();
 

@@ -22,15 +22,6 @@ namespace SlimDX.D3DCompiler
 
     public class ShaderBytecode : ComObject
     {
-        public string EntryPoint { get; }
-        public string Profile { get; }
-
-        private ShaderBytecode(string entryPoint, string profile)
-        {
-            EntryPoint = entryPoint;
-            Profile = profile;
-        }
-
         public static ShaderBytecode CompileFromFile(string fileName, string entryPoint, string profile, ShaderFlags shaderFlags, EffectFlags effectFlags)
         {
             var source = File.ReadAllText(fileName);
@@ -38,7 +29,7 @@ namespace SlimDX.D3DCompiler
             {
                 throw new CompilationException($"{fileName}: entry point '{entryPoint}' not found");
             }
-            return new ShaderBytecode(entryPoint, profile);
+            return new ShaderBytecode();
         }
     }
 

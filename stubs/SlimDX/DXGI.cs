@@ -100,12 +100,9 @@ namespace SlimDX.DXGI
 
         internal Direct3D11.Device Direct3DDevice { get; }
 
-        public SwapChainDescription Description { get; }
-
         internal SwapChain(Direct3D11.Device device, SwapChainDescription description)
         {
             Direct3DDevice = device;
-            Description = description;
             ComPointer = CreateComPointer(VTable);
             lock (SwapChains)
             {

@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using SlimDX.D3DCompiler;
 using SlimDX.DXGI;
@@ -347,18 +346,12 @@ namespace SlimDX.Direct3D11
     public struct InputElement
     {
         public string SemanticName { get; }
-        public int SemanticIndex { get; }
-        public Format Format { get; }
         public int AlignedByteOffset { get; }
-        public int Slot { get; }
 
         public InputElement(string name, int index, Format format, int offset, int slot)
         {
             SemanticName = name;
-            SemanticIndex = index;
-            Format = format;
             AlignedByteOffset = offset;
-            Slot = slot;
         }
     }
 
@@ -406,11 +399,9 @@ namespace SlimDX.Direct3D11
 
     public class RasterizerState : ComObject
     {
-        public RasterizerStateDescription Description { get; private set; }
-
         public static RasterizerState FromDescription(Device device, RasterizerStateDescription description)
         {
-            return new RasterizerState { Description = description };
+            return new RasterizerState();
         }
     }
 }
