@@ -55,7 +55,7 @@ namespace ObriVia.Tests
         /// </summary>
         public string PlayPastStep()
         {
-            return Play(2.5, null);
+            return Play(3, null);
         }
 
         /// <summary>
