@@ -1,8 +1,8 @@
 /*
  * Eases a float from a start value over a duration and blends two CameraInstruction values,
  * building the camera blend on the scalar Lerp for its angle and zoom fields. It also places a
- * point on a horizontal circle. The scalar methods all return the start value plus the change
- * scaled by elapsed time.
+ * point on a horizontal circle. Lerp goes from its start value to its end value over the
+ * duration; the Ease methods return the start value plus the change scaled by elapsed time.
  */
 using System;
 using ObriVia.Common.Marshals;
@@ -19,10 +19,9 @@ public static class InterpolationHelper
     /// <param name="duration">the duration</param>
     public static float Lerp(float time, float a, float b, float duration)
     {
-        // b is added as a total change rather than reached as an end value: time 5, a 10, b 20 and
-        // duration 10 give 20, and time equal to duration gives a + b. A zero duration gives an
-        // infinite or NaN float, not an exception.
-        return (b*time)/duration + a;
+        // Time 0 gives a and time equal to duration gives b: time 5, a 10, b 20 and duration 10
+        // give 15. A zero duration gives an infinite or NaN float, not an exception.
+        return ((b - a)*time)/duration + a;
     }
 
     /// <summary>
