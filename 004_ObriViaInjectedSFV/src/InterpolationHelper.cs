@@ -63,17 +63,18 @@ public static class InterpolationHelper
 
     /// <summary>
     /// Target and Position treat time as a 0 to 1 fraction in Vector3.Lerp, while Pitch, Yaw, Roll
-    /// and Zoom go through the scalar Lerp with duration. Null fields count as zero. The result's
-    /// duration is a.Duration scaled by time and truncated, so 1000 at 0.25 gives 250.
+    /// and Zoom go through the scalar Lerp with duration. Null fields count as zero, but an angle
+    /// that both leave null stays null, so the camera keeps its own. The result's duration is
+    /// a.Duration scaled by time and truncated, so 1000 at 0.25 gives 250.
     /// </summary>
     public static CameraInstruction Lerp(CameraInstruction a, CameraInstruction b, float time, float duration)
     {
         return new CameraInstruction(
             Vector3.Lerp(a.Target ?? new Vector3(), b.Target ?? new Vector3(), time),
             Vector3.Lerp(a.Position ?? new Vector3(), b.Position ?? new Vector3(), time),
-            Lerp(time, a.Pitch ?? 0, b.Pitch ?? 0, duration),
-            Lerp(time, a.Yaw ?? 0, b.Yaw ?? 0, duration),
-            Lerp(time, a.Roll ?? 0, b.Roll ?? 0, duration),
+            a.Pitch == null && b.Pitch == null ? null : Lerp(time, a.Pitch ?? 0, b.Pitch ?? 0, duration),
+            a.Yaw == null && b.Yaw == null ? null : Lerp(time, a.Yaw ?? 0, b.Yaw ?? 0, duration),
+            a.Roll == null && b.Roll == null ? null : Lerp(time, a.Roll ?? 0, b.Roll ?? 0, duration),
             Lerp(time, a.Zoom ?? 0, b.Zoom ?? 0, duration),
             (long)(a.Duration * time)
             );

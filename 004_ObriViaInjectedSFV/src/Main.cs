@@ -49,7 +49,7 @@ namespace ObriVia.Injected.SFV
                 // ReSharper disable once EmptyGeneralCatchClause
                 catch { }
 
-                Manager.Destroy();
+                Manager?.Destroy();
 
                 // Waits briefly before Run returns.
                 System.Threading.Thread.Sleep(100);

@@ -185,12 +185,16 @@ namespace ObriVia.Injected.SFV
             try
             {
                 // Speak blocks until speech ends, so it runs on its own STA thread and this
-                // remoting call returns at once. The volume of 40 is on the synthesizer's 0 to 100
-                // scale.
+                // remoting call returns at once. The lock lets one message finish before the next
+                // is spoken on the shared synthesizer. The volume of 40 is on the synthesizer's 0
+                // to 100 scale.
                 var tts = new Thread((ThreadStart)(() =>
                 {
-                    _speech.Volume = 40;
-                    _speech.Speak(testMessage.Message);
+                    lock (_speech)
+                    {
+                        _speech.Volume = 40;
+                        _speech.Speak(testMessage.Message);
+                    }
                 }));
                 tts.SetApartmentState(ApartmentState.STA);
                 tts.Start();

@@ -148,11 +148,11 @@ namespace GameStandIn
             Call("DCameraControl", new Func<long, int>(CameraControl), Camera);
 
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-                "frame {0}: speed {1} | camera target ({2:0.00}, {3:0.00}, {4:0.00}) position ({5:0.00}, {6:0.00}, {7:0.00}) zoom {8:0.00}",
+                "frame {0}: speed {1} | camera target ({2:0.00}, {3:0.00}, {4:0.00}) position ({5:0.00}, {6:0.00}, {7:0.00}) zoom {8:0.00} pitch {9:0.00} yaw {10:0.00} roll {11:0.00}",
                 _played, ReadInt(State + SpeedOffset),
                 ReadFloat(Camera + TargetXOffset) / 100, ReadFloat(Camera + TargetYOffset) / 100, ReadFloat(Camera + TargetZOffset) / 100,
                 ReadFloat(Camera + PositionXCameraOffset) / 100, ReadFloat(Camera + PositionYCameraOffset) / 100, ReadFloat(Camera + PositionZCameraOffset) / 100,
-                ReadFloat(Camera + ZoomOffset)));
+                ReadFloat(Camera + ZoomOffset), ReadFloat(Camera + PitchOffset), ReadFloat(Camera + YawOffset), ReadFloat(Camera + RollOffset)));
 
             Call("DSwapChainPresent", new PresentFunction((swapChain, syncInterval, flags) => SwapChain.FromPointer(swapChain).Present(syncInterval, flags).Code),
                 _swapChain.ComPointer, 0, PresentFlags.None);

@@ -136,17 +136,17 @@ namespace ObriVia.Tests
                 _game.PlayPastStep();
                 _game.Host.Test(new TestMessage("Round one", new List<CameraInstruction>
                 {
-                    new CameraInstruction(new Vector3(0, 1, 0), new Vector3(0, 1, 4), null, null, null, 40, 2),
-                    new CameraInstruction(new Vector3(1, 1, 0), new Vector3(1, 1, 3), null, null, null, 40, 2),
-                    new CameraInstruction(new Vector3(2, 1, 0), new Vector3(2, 1, 2), null, null, null, 20, 2)
+                    new CameraInstruction(new Vector3(0, 1, 0), new Vector3(0, 1, 4), 10, -90, 0, 40, 2),
+                    new CameraInstruction(new Vector3(1, 1, 0), new Vector3(1, 1, 3), 20, -60, 2, 40, 2),
+                    new CameraInstruction(new Vector3(2, 1, 0), new Vector3(2, 1, 2), 30, -30, 4, 20, 2)
                 }));
                 var output = _game.PlayUntil("Game Camera Control is enabled : True");
                 output += _game.PlayUntil("\nframe ");
 
                 Assert.Contains("spoken \"Round one\"", output);
-                var first = output.IndexOf("camera target (0.50, 1.00, 0.00) position (0.50, 1.00, 3.50) zoom 40.00", StringComparison.Ordinal);
-                var middle = output.IndexOf("camera target (1.50, 1.00, 0.00) position (1.50, 1.00, 2.50) zoom 30.00", StringComparison.Ordinal);
-                var last = output.IndexOf("camera target (2.00, 1.00, 0.00) position (2.00, 1.00, 2.00) zoom 20.00", StringComparison.Ordinal);
+                var first = output.IndexOf("camera target (0.50, 1.00, 0.00) position (0.50, 1.00, 3.50) zoom 40.00 pitch 15.00 yaw -75.00 roll 1.00", StringComparison.Ordinal);
+                var middle = output.IndexOf("camera target (1.50, 1.00, 0.00) position (1.50, 1.00, 2.50) zoom 30.00 pitch 25.00 yaw -45.00 roll 3.00", StringComparison.Ordinal);
+                var last = output.IndexOf("camera target (2.00, 1.00, 0.00) position (2.00, 1.00, 2.00) zoom 20.00 pitch 30.00 yaw -30.00 roll 4.00", StringComparison.Ordinal);
                 Assert.True(first >= 0 && first < middle && middle < last, output);
                 // The game's own camera comes back after the last instruction.
                 Assert.Contains(", 1.00, 4.00) zoom 60.00", LastFrame(output));

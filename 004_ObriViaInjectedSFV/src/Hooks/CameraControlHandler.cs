@@ -134,22 +134,26 @@ public class CameraControlHandler : BaseHook<CameraControlHandler>
 		var zoom = cameraInstruction.Zoom;
 
 		// Components the instruction leaves null fall back to this snapshot, so only the supplied
-		// values change.
+		// values change. The snapshot's X was read from the Z address and its Z from the X address,
+		// so each goes back to the address it came from.
 		var current = GetCurrentCameraInfo();
 
 		lock (Locks.RenderLocker)
 		{
 			// Values are multiplied back by 100, and each vector component is written to the
 			// address with the same axis name.
-			Memory.WriteToMemory(PositionXAddress, (position?.X ?? current.Position.X) * 100f);
+			Memory.WriteToMemory(PositionXAddress, (position?.X ?? current.Position.Z) * 100f);
 			Memory.WriteToMemory(PositionYAddress, (position?.Y ?? current.Position.Y) * 100f);
-			Memory.WriteToMemory(PositionZAddress, (position?.Z ?? current.Position.Z) * 100f);
+			Memory.WriteToMemory(PositionZAddress, (position?.Z ?? current.Position.X) * 100f);
 
-			Memory.WriteToMemory(TargetXAddress, (target?.X ?? current.Target.X) * 100f);
+			Memory.WriteToMemory(TargetXAddress, (target?.X ?? current.Target.Z) * 100f);
 			Memory.WriteToMemory(TargetYAddress, (target?.Y ?? current.Target.Y) * 100f);
-			Memory.WriteToMemory(TargetZAddress, (target?.Z ?? current.Target.Z) * 100f);
+			Memory.WriteToMemory(TargetZAddress, (target?.Z ?? current.Target.X) * 100f);
 
-			// Zoom is written unscaled, matching how it is read.
+			// The angles and zoom are written unscaled, matching how they are read.
+			Memory.WriteToMemory(PitchAddress, pitch ?? current.Pitch);
+			Memory.WriteToMemory(YawAddress, yaw ?? current.Yaw);
+			Memory.WriteToMemory(RollAddress, roll ?? current.Roll);
 			Memory.WriteToMemory(ZoomAddress, zoom ?? current.Zoom);
 		}
 	}

@@ -88,13 +88,13 @@ public class InputHandler : BaseHook<InputHandler>
 
 public class InputEventArgs : EventArgs
 {
-	public bool OverrideInput { get; }
+	public bool OverrideInput { get; set; }
 
 	public long Address { get; }
 
-	public InputHandler.InputEnum P1Input { get; }
+	public InputHandler.InputEnum P1Input { get; set; }
 
-	public InputHandler.InputEnum P2Input { get; }
+	public InputHandler.InputEnum P2Input { get; set; }
 
 	public InputEventArgs(long address, InputHandler.InputEnum p1Input, InputHandler.InputEnum p2Input)
 	{

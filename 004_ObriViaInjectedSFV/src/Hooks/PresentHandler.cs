@@ -117,13 +117,16 @@ namespace ObriVia.Injected.SFV.Hooks
 
         /// <summary>
         /// Returns the real Present's HRESULT code. If anything throws, the exception is logged and
-        /// 1 is returned.
+        /// the frame is still presented, unless the real Present itself was reached; then 1 is
+        /// returned.
         /// </summary>
         private static int PresentHook(IntPtr swapChainPtr, int syncInterval, PresentFlags flags)
         {
+            SwapChain swapChain = null;
+            var presented = false;
             try
             {
-                SwapChain swapChain = SwapChain.FromPointer(swapChainPtr);
+                swapChain = SwapChain.FromPointer(swapChainPtr);
 
                 // Runs only on the first frame, because _dxgiDevice stays set after it.
                 if (_dxgiDevice == null)
@@ -165,6 +168,14 @@ namespace ObriVia.Injected.SFV.Hooks
                     Communication.WriteLine("Device is ready to draw!");
                 }
 
+                // When the first frame's set-up failed, the frames are presented without the
+                // overlay.
+                if (_layout == null)
+                {
+                    presented = true;
+                    return swapChain.Present(syncInterval, flags).Code;
+                }
+
                 // Read fresh from the device on every frame.
                 _context = _d3Ddevice.ImmediateContext;
 
@@ -182,8 +193,10 @@ namespace ObriVia.Injected.SFV.Hooks
                 };
 
                 // Culling is off so boxes draw whatever their winding, and depth clipping is
-                // disabled.
-                _context.Rasterizer.State = RasterizerState.FromDescription(_d3Ddevice, rasterizerStateDescription);
+                // disabled. The game's state is put back before the frame is presented.
+                RasterizerState rasterizerState = RasterizerState.FromDescription(_d3Ddevice, rasterizerStateDescription);
+                RasterizerState originalRasterizerState = _context.Rasterizer.State;
+                _context.Rasterizer.State = rasterizerState;
 
                 //We need to setup a RenderTargetView in order to draw our shader stuff.
                 using (Texture2D textureResource = Resource.FromSwapChain<Texture2D>(swapChain, 0))
@@ -277,25 +290,34 @@ namespace ObriVia.Injected.SFV.Hooks
                 _context.InputAssembler.PrimitiveTopology = originalTopology;
                 _context.VertexShader.SetConstantBuffer(prevFirstVertexShaderConstantBuffer, 0);
                 _context.InputAssembler.InputLayout = originalLayout;
+                _context.Rasterizer.State = originalRasterizerState;
 
                 // The real Present runs only after the game's state has been restored.
+                presented = true;
                 int result = swapChain.Present(syncInterval, flags).Code;
                 // These saved references are released only after they have been bound again and
-                // the frame has been presented.
+                // the frame has been presented, and the overlay's own rasterizer state with them.
                 prevFirstVertexShaderConstantBuffer?.Dispose();
                 originalLayout?.Dispose();
+                originalVertexShader?.Dispose();
+                originalPixelShader?.Dispose();
+                originalGeometryShader?.Dispose();
+                originalRasterizerState?.Dispose();
+                rasterizerState.Dispose();
                 return result;
             }
             catch (Exception e)
             {
-                // Writes the exception to a fixed log file and also sends it to the host.
+                // Writes the exception to a fixed log file, making its folder if it is missing, and
+                // also sends it to the host.
+                System.IO.Directory.CreateDirectory(@"C:\Temp");
                 System.IO.File.WriteAllText(@"C:\Temp\thelog.log", e.ToString());
                 Communication.WriteLine(e);
             }
 
-            // Reached only after an exception, in which case Present was not called for this
-            // frame.
-            return 1;
+            // Reached only after an exception: the frame is presented here unless the real
+            // Present was already called for it.
+            return presented || swapChain == null ? 1 : swapChain.Present(syncInterval, flags).Code;
         }
     }
 }

@@ -439,6 +439,11 @@ namespace ObriVia.Injected.SFV.Shared
                                     "\n" + results1 + "\n\ndxgiSwapChainVTblAddresses: " +
                                     "\n" + results2);
 
+            // Only the addresses are needed, so the throwaway chain, device and window are released.
+            swapChain.Dispose();
+            device.Dispose();
+            renderForm.Dispose();
+
             // Present's slot in DXGISwapChainVTbl selects its entry from the throwaway chain's
             // table, and that entry is returned as a 64-bit number.
             return ((IntPtr)dxgiSwapChainVTblAddresses[(int)DXGISwapChainVTbl.Present]).ToInt64();
@@ -465,9 +470,9 @@ namespace ObriVia.Injected.SFV.Shared
 
             FrameAdvantageAddress = ScanForBytes(FrameAdvantageSearchBytes, Start, End);
 
-            // Like SpeedControlAddress, this is shifted 3 bytes past the match start. Here those
-            // three bytes are the pattern's 0x48, 0x83 and 0xEC.
-            InputFunctionAddress = ScanForBytes(InputFunctionSearchBytes, Start, End, InputFunctionSkipBytes) + 3;
+            // Unlike SpeedControlAddress, this is not shifted: the pattern has no leading 0xCC
+            // padding and starts with the function's first instruction, 0x48 0x83 0xEC 0x28.
+            InputFunctionAddress = ScanForBytes(InputFunctionSearchBytes, Start, End, InputFunctionSkipBytes);
 
             FrameCounterAddress = ScanForBytes(FrameCounterSearchBytes, Start, End, FrameCounterSkipBytes) + 9;
 
