@@ -7,7 +7,7 @@
 using System;
 using System.Runtime.InteropServices;
 using ObriVia.Injected.Shared;
-using ObriVia.Injected.Shared.Communication;
+using static ObriVia.Injected.Shared.Communication;
 
 namespace ObriVia.Injected.Hooks
 {

@@ -7,7 +7,7 @@
  */
 using System;
 using ObriVia.Injected.Shared;
-using ObriVia.Injected.Shared.Communication;
+using static ObriVia.Injected.Shared.Communication;
 using ObriVia.Injected.Utilities;
 using SlimDX;
 using SlimDX.Direct3D11;
@@ -135,7 +135,8 @@ namespace ObriVia.Injected.Hooks
             _context.Rasterizer.GetViewports(view);
             Viewport viewPort = view[0];
 
-            // No culling and no depth clipping, so overlay triangles draw regardless of winding.
+            // No culling and no depth clipping, so overlay triangles draw regardless of winding. The
+            // game's own state is put back before the real Present.
             RasterizerStateDescription description = new RasterizerStateDescription
                                                          {
                                                              IsDepthClipEnabled = false,
@@ -143,7 +144,9 @@ namespace ObriVia.Injected.Hooks
                                                              FillMode = FillMode.Solid
                                                          };
 
-            _context.Rasterizer.State = RasterizerState.FromDescription(_d3Ddevice, description);
+            RasterizerState rasterizerState = RasterizerState.FromDescription(_d3Ddevice, description);
+            RasterizerState oldRasterizerState = _context.Rasterizer.State;
+            _context.Rasterizer.State = rasterizerState;
             using (var texture = Resource.FromSwapChain<Texture2D>(swap, 0))
             using (var rt = new RenderTargetView(_d3Ddevice, texture))
                 _context.OutputMerger.SetTargets(rt);
@@ -209,18 +212,26 @@ namespace ObriVia.Injected.Hooks
                 Drawing.Sprite.Flush();
             }
 
-            // Restored before Present so the game's next frame starts from its own shaders, layout
-            // and constant buffer.
+            // Restored before Present so the game's next frame starts from its own shaders, layout,
+            // constant buffer and rasterizer state.
             _context.VertexShader.Set(oldVS);
             _context.PixelShader.Set(oldPS);
             _context.GeometryShader.Set(oldGS);
             _context.InputAssembler.PrimitiveTopology = oldPT;
             _context.VertexShader.SetConstantBuffer(oldConstantBuffer, 0);
             _context.InputAssembler.InputLayout = oldLayout;
+            _context.Rasterizer.State = oldRasterizerState;
             var returnVal = swap.Present(syncInterval, flags);
 
-            oldConstantBuffer.Dispose();
-            oldLayout.Dispose();
+            // The saved references are released after the frame is presented; the game may have
+            // had no constant buffer or layout bound.
+            oldConstantBuffer?.Dispose();
+            oldLayout?.Dispose();
+            oldVS?.Dispose();
+            oldPS?.Dispose();
+            oldGS?.Dispose();
+            oldRasterizerState?.Dispose();
+            rasterizerState.Dispose();
 
             return returnVal.Code;
         }

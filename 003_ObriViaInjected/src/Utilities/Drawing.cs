@@ -94,7 +94,7 @@ namespace ObriVia.Injected.Utilities
       var context = device.ImmediateContext;
       // 32 bytes per vertex (16 for the float4 position plus 16 for the Color4), times five
       // vertices.
-      var vertices = new DataStream(32 * 5, true, true);
+      using var vertices = new DataStream(32 * 5, true, true);
       vertices.Write(Vector3ToVector4(box.A));
       vertices.Write(color);
       vertices.Write(Vector3ToVector4(box.B));
@@ -125,7 +125,7 @@ namespace ObriVia.Injected.Utilities
     public static void DrawLine(Device device, InputLayout layout, Vector3 start, Vector3 end, Color4 color)
     {
       var context = device.ImmediateContext;
-      var vertices = new DataStream(32 * 2, true, true);
+      using var vertices = new DataStream(32 * 2, true, true);
       vertices.Write(Vector3ToVector4(start));
       vertices.Write(color);
       vertices.Write(Vector3ToVector4(end));
@@ -147,7 +147,7 @@ namespace ObriVia.Injected.Utilities
     public static void DrawBoxFilled(Device device, InputLayout layout, Box box, Color4 color)
     {
       var context = device.ImmediateContext;
-      var vertices = new DataStream(32 * 6, true, true);
+      using var vertices = new DataStream(32 * 6, true, true);
       vertices.Write(Vector3ToVector4(box.A));
       vertices.Write(color);
       vertices.Write(Vector3ToVector4(box.B));
@@ -229,7 +229,7 @@ namespace ObriVia.Injected.Utilities
       // draw call.
       for (int i = 0; i < lines.Count; i++)
       {
-        var vertices = new DataStream(32 * 2, true, true);
+        using var vertices = new DataStream(32 * 2, true, true);
         vertices.Write(Vector3ToVector4(lines2[i]));
         vertices.Write(lineColor);
         vertices.Write(Vector3ToVector4(lines[i]));
