@@ -136,7 +136,7 @@ namespace ObriVia.Common.Utilities
             var context = device.ImmediateContext;
 
             // Five 32-byte vertices: 5 * 32 = 160 bytes.
-            var stream = new DataStream(160, true, true);
+            using var stream = new DataStream(160, true, true);
 
             stream.Write(Vector3ToVector4(box.A));
             stream.Write(color);
@@ -180,7 +180,7 @@ namespace ObriVia.Common.Utilities
             var context = device.ImmediateContext;
 
             // Two 32-byte vertices: 2 * 32 = 64 bytes.
-            var stream = new DataStream(64, true, true);
+            using var stream = new DataStream(64, true, true);
 
             stream.Write(Vector3ToVector4(start));
             stream.Write(color);
@@ -214,7 +214,7 @@ namespace ObriVia.Common.Utilities
 
             // Six 32-byte vertices, 192 bytes. They form the triangles A-B-C and A-C-D, which
             // together cover the quad.
-            var stream = new DataStream(192, true, true);
+            using var stream = new DataStream(192, true, true);
 
             stream.Write(Vector3ToVector4(box.A));
             stream.Write(color);
@@ -289,7 +289,7 @@ namespace ObriVia.Common.Utilities
             // Each stripe is its own two-vertex LineList draw with a new 64-byte buffer.
             for (int i = 0; i < pointsA.Count; i++)
             {
-                var stream = new DataStream(64, true, true);
+                using var stream = new DataStream(64, true, true);
 
                 stream.Write(Vector3ToVector4(pointsB[i]));
                 stream.Write(lineColor);

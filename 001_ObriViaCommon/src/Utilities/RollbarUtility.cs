@@ -59,8 +59,8 @@ namespace ObriVia.Common.Utilities
                 try
                 {
                     var CPUProcessorId = string.Empty;
-                    ManagementClass byteSelection = new ManagementClass("win32_processor");
-                    ManagementObjectCollection byteSA = byteSelection.GetInstances();
+                    using ManagementClass byteSelection = new ManagementClass("win32_processor");
+                    using ManagementObjectCollection byteSA = byteSelection.GetInstances();
 
                     foreach (ManagementObject variableI in byteSA)
                     {
@@ -71,7 +71,7 @@ namespace ObriVia.Common.Utilities
                     // For example, a system folder under C:\ gives the root C:\, which is trimmed
                     // to C and queried as C:.
                     var drive = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
-                    var disk = new ManagementObject(@"win32_logicaldisk.deviceid=""" + drive.Remove(1) + @":""");
+                    using var disk = new ManagementObject(@"win32_logicaldisk.deviceid=""" + drive.Remove(1) + @":""");
                     disk.Get();
                     var driveSerial = disk["VolumeSerialNumber"].ToString();
 
