@@ -84,7 +84,7 @@ namespace ObriVia.HitBoxViewer.ViewModels
         /// The three backing fields are saved before the base close runs, whatever dialogResult is,
         /// so closing the screen always stores its current values.
         /// </summary>
-        public override void TryClose(bool? dialogResult = default(bool?))
+        public override void TryClose(bool? dialogResult = null)
         {
             RegistryUtility.SetUser(_username);
             RegistryUtility.SetEmail(_email);
@@ -98,19 +98,19 @@ namespace ObriVia.HitBoxViewer.ViewModels
             Username = RegistryUtility.GetUser();
             Email = RegistryUtility.GetEmail();
 
-            var attr = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false);
-            var attr2 = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
+            var versionAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false);
+            var productAttributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
             // Version is built only when the informational-version attribute is present; otherwise
             // it stays null, because a get-only property can be set only in the constructor.
-            if (attr.Length != 0)
+            if (versionAttributes.Length != 0)
             {
                 Version =
-                    $"{((AssemblyProductAttribute)attr2[0]).Product} Revision:{((AssemblyInformationalVersionAttribute)attr[0]).InformationalVersion} {(Environment.Is64BitProcess ? "64 bit" : "32 bit")} - {Assembly.GetExecutingAssembly().ImageRuntimeVersion}";
+                    $"{((AssemblyProductAttribute)productAttributes[0]).Product} Revision:{((AssemblyInformationalVersionAttribute)versionAttributes[0]).InformationalVersion} {(Environment.Is64BitProcess ? "64 bit" : "32 bit")} - {Assembly.GetExecutingAssembly().ImageRuntimeVersion}";
             }
             IsErrorReportingEnabled = RegistryUtility.GetErrorReportingEnabled();
             // Title joins the literal "Settings", the "Title" resource and Version, giving
             // "Settings <title> : <version>"; when Version is null, Title ends in " : ".
-            Title = $"{"Settings"} {Application.Current.TryFindResource("Title")} : {Version}";
+            Title = $"Settings {Application.Current.TryFindResource("Title")} : {Version}";
         }
     }
 }

@@ -24,7 +24,7 @@ namespace ObriVia.Common.Marshals
         /// </summary>
         public override string ToString()
         {
-            string returnString = $"";
+            string returnString = string.Empty;
             returnString +=         Target == null          ? string.Empty : $"Target: ({Target?.X},{Target?.Y},{Target?.Z})\n";
             returnString +=         Position == null        ? string.Empty : $"Position: ({Position?.X},{Position?.Y},{Position?.Z})\n";
             returnString +=         Pitch == null           ? string.Empty : $"Pitch: ({Pitch})\n";
@@ -41,14 +41,14 @@ namespace ObriVia.Common.Marshals
         /// </summary>
         public static CameraInstruction operator *(CameraInstruction cam, float number)
         {
-            cam.Target      = cam.Target == null    ? null : new Vector3?(Vector3.Multiply(cam.Target.Value, number));
-            cam.Position    = cam.Position == null  ? null : new Vector3?(Vector3.Multiply(cam.Position.Value, number));
+            cam.Target      = cam.Target == null    ? null : Vector3.Multiply(cam.Target.Value, number);
+            cam.Position    = cam.Position == null  ? null : Vector3.Multiply(cam.Position.Value, number);
 
-            cam.Pitch       = cam.Pitch == null     ? null : (float?)(cam.Pitch * number);
-            cam.Yaw         = cam.Yaw == null       ? null : (float?)(cam.Yaw * number);
+            cam.Pitch       = cam.Pitch == null     ? null : cam.Pitch * number;
+            cam.Yaw         = cam.Yaw == null       ? null : cam.Yaw * number;
 
-            cam.Roll        = cam.Roll == null      ? null : (float?)(cam.Roll * number);
-            cam.Zoom        = cam.Zoom == null      ? null : (float?)(cam.Zoom * number);
+            cam.Roll        = cam.Roll == null      ? null : cam.Roll * number;
+            cam.Zoom        = cam.Zoom == null      ? null : cam.Zoom * number;
             return cam;
         }
 
@@ -58,8 +58,8 @@ namespace ObriVia.Common.Marshals
         /// </summary>
         public CameraInstruction(Vector3 target, Vector3 position, float? pitch, float? yaw, float? roll, float? zoom, long duration = 60)
         {
-            Target      = new Vector3?(target);
-            Position    = new Vector3?(position);
+            Target      = target;
+            Position    = position;
 
             Pitch       = pitch;
             Yaw         = yaw;

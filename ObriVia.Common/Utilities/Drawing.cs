@@ -109,8 +109,7 @@ namespace ObriVia.Common.Utilities
         public static float DegreesToRadians(float degrees)
         {
             // For example, 180 degrees gives about 3.14159 radians.
-            var radians = (float) (System.Math.PI / 180) * degrees;
-            return radians;
+            return (float) (System.Math.PI / 180) * degrees;
         }
 
         /// <summary>
@@ -154,10 +153,8 @@ namespace ObriVia.Common.Utilities
             // Rewind so the buffer is filled starting from the first vertex.
             stream.Position = 0;
 
-            Buffer vertices;
-
             // The buffer is disposed at the end of the block, so every call builds a new one.
-            using (vertices = new Buffer(device, stream, 160, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
+            using (var vertices = new Buffer(device, stream, 160, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
             {
                 context.InputAssembler.InputLayout = layout;
                 context.InputAssembler.PrimitiveTopology = PrimitiveTopology.LineStrip;
@@ -189,9 +186,7 @@ namespace ObriVia.Common.Utilities
 
             stream.Position = 0;
 
-            Buffer vertices;
-
-            using (vertices = new Buffer(device, stream, 64, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
+            using (var vertices = new Buffer(device, stream, 64, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
             {
                 context.InputAssembler.InputLayout = layout;
                 context.InputAssembler.PrimitiveTopology = PrimitiveTopology.LineStrip;
@@ -231,9 +226,7 @@ namespace ObriVia.Common.Utilities
 
             stream.Position = 0;
 
-            Buffer vertices;
-
-            using (vertices = new Buffer(device, stream, 192, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
+            using (var vertices = new Buffer(device, stream, 192, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
             {
                 context.InputAssembler.InputLayout = layout;
                 context.InputAssembler.PrimitiveTopology = PrimitiveTopology.TriangleList;
@@ -298,9 +291,7 @@ namespace ObriVia.Common.Utilities
 
                 stream.Position = 0;
 
-                Buffer vertices;
-
-                using (vertices = new Buffer(device, stream, 64, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
+                    using (var vertices = new Buffer(device, stream, 64, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
                 {
                     context.InputAssembler.InputLayout = layout;
                     context.InputAssembler.PrimitiveTopology = PrimitiveTopology.LineList;
@@ -334,9 +325,7 @@ namespace ObriVia.Common.Utilities
             // the text.
             var screenPosition = Vector3.Project(position, 0, 0, viewPort.Width, viewPort.Height, 0.1f, 100.0f, worldViewProjection);
 
-            var textMetrics = DrawText(text, new Vector2(screenPosition.X, screenPosition.Y), color, fontSize, device);
-
-            return textMetrics;
+            return DrawText(text, new Vector2(screenPosition.X, screenPosition.Y), color, fontSize, device);
         }
 
         /// <summary>
@@ -378,9 +367,7 @@ namespace ObriVia.Common.Utilities
 
             // The box is fontSize wide and starts half a size to the left of X, which centres it.
             // For size 20 at X = 300 it spans 290 to 310.
-            var textMetrics = TextBlockRendererDictionary[fontSize].DrawString(text, new Rectangle((int)(position.X - (fontSize / 2f)), (int)position.Y, (int)fontSize, (int)(fontSize)), TextAlignment.HorizontalCenter, (Color4)color);
-
-            return textMetrics;
+            return TextBlockRendererDictionary[fontSize].DrawString(text, new Rectangle((int)(position.X - (fontSize / 2f)), (int)position.Y, (int)fontSize, (int)fontSize), TextAlignment.HorizontalCenter, (Color4)color);
         }
     }
 }

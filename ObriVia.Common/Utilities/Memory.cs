@@ -153,14 +153,14 @@ namespace ObriVia.Common.Utilities
             if (OriginalBytes.ContainsKey(address)) { return; }
             // The originals must be saved before they are overwritten.
             OriginalBytes.Add(address, ReadArrayOfBytesFromMemory(address, bytesToNOP));
-            var Code = new byte[bytesToNOP];
+            var code = new byte[bytesToNOP];
             for (var i = 0; i < bytesToNOP; i++)
             {
                 // 0x90 is the single-byte x86 NOP.
-                Code[i] = 0x90;
+                code[i] = 0x90;
             }
 
-            WriteToMemory(address, Code);
+            WriteToMemory(address, code);
         }
 
         /// <summary>
@@ -214,20 +214,20 @@ namespace ObriVia.Common.Utilities
 
                 // Load sequence of the same length after the starting address.
                 var bytesToTest = ReadArrayOfBytesFromMemory(i, bytesToFind.Length);
-                // isMatch becomes true at the first differing byte. If it stays false, every
+                // isMismatch becomes true at the first differing byte. If it stays false, every
                 // non-skipped byte matched.
-                var isMatch = false;
+                var isMismatch = false;
 
                 for (int j = 0; j < bytesToTest.Length; j++)
                 {
                     if (skipBytes != null && skipBytes.Contains(j)) { continue; }
                     if (bytesToTest[j] == bytesToFind[j]) { continue; }
-                    isMatch = true;
+                    isMismatch = true;
                     break;
                 }
-                if (!isMatch)
+                if (!isMismatch)
                 {
-                    Console.WriteLine("Scan complete, found Address: " + (i).ToString("X"));
+                    Console.WriteLine("Scan complete, found Address: " + i.ToString("X"));
                     return i;
                 }
             }

@@ -58,13 +58,13 @@ namespace ObriVia.Common.Utilities
 
                 try
                 {
-                    var CPUProcessorId = string.Empty;
-                    using ManagementClass byteSelection = new ManagementClass("win32_processor");
-                    using ManagementObjectCollection byteSA = byteSelection.GetInstances();
+                    var processorId = string.Empty;
+                    using ManagementClass processorClass = new ManagementClass("win32_processor");
+                    using ManagementObjectCollection processors = processorClass.GetInstances();
 
-                    foreach (ManagementObject variableI in byteSA)
+                    foreach (ManagementObject processor in processors)
                     {
-                        CPUProcessorId = variableI.Properties["processorID"].Value.ToString();
+                        processorId = processor.Properties["processorID"].Value.ToString();
                         // Only the first processor reported is used.
                         break;
                     }
@@ -76,7 +76,7 @@ namespace ObriVia.Common.Utilities
                     var driveSerial = disk["VolumeSerialNumber"].ToString();
 
                     // The two values are joined with no separator.
-                    machineId = CPUProcessorId + driveSerial;
+                    machineId = processorId + driveSerial;
                 }
                 catch (Exception)
                 {
@@ -147,7 +147,6 @@ namespace ObriVia.Common.Utilities
                 webClient.Headers[HttpRequestHeader.ContentType] = ContentType;
                 try
                 {
-                    var msg = payload.RollbarData.Body.Message == null ? payload.RollbarData.Body.Trace.Exception.Message : payload.RollbarData.Body.Message?.Body;
                     return new RollbarResponse
                     {
                         Message = webClient.UploadString(new Uri(Environment.GetEnvironmentVariable("ROLLBAR_ENDPOINT") ?? RollbarApiEndpoint), "POST", payload.ToJson()),
