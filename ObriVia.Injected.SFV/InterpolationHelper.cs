@@ -27,38 +27,40 @@ public static class InterpolationHelper
     /// <summary>
     /// Will ease in, as in start slowly.
     /// </summary>
-    public static float EaseInQuad(float time, float a, float b, float duration)
+    public static float EaseInQuad(float time, float start, float change, float duration)
     {
         time /= duration;
-        // With t = time / duration, half the duration gives a + 0.25b, so change is slow at first.
-        return b*time*time + a;
+        // With t = time / duration, half the duration gives start + 0.25change, so change is slow
+        // at first.
+        return change*time*time + start;
     }
 
     /// <summary>
     /// Will ease out, as in end slowly.
     /// </summary>
-    public static float EaseOutQuad(float time, float a, float b, float duration)
+    public static float EaseOutQuad(float time, float start, float change, float duration)
     {
         time /= duration;
-        // This equals b * (2t - t²) + a, so half the duration already gives a + 0.75b.
-        return -b*time*(time - 2) + a;
+        // This equals change * (2t - t²) + start, so half the duration already gives start +
+        // 0.75change.
+        return -change*time*(time - 2) + start;
     }
 
     /// <summary>
     /// Will ease in and out - slowing down cosely at the start and end.
     /// </summary>
-    public static float EaseInOutQuad(float time, float a, float b, float duration)
+    public static float EaseInOutQuad(float time, float start, float change, float duration)
     {
         // Time is counted in half-durations, so t below 1 means the first half. At time equal to
-        // duration, t is 2, becomes 1 after the decrement, and the result is a + b. Exactly
-        // halfway, t is 1, becomes 0, and the result is a + b/2.
+        // duration, t is 2, becomes 1 after the decrement, and the result is start + change.
+        // Exactly halfway, t is 1, becomes 0, and the result is start + change/2.
         time /= duration/2;
         if (time < 1)
         {
-            return b/2*time*time + a;
+            return change/2*time*time + start;
         }
         time--;
-        return -b/2*(time*(time - 2) - 1) + a;
+        return -change/2*(time*(time - 2) - 1) + start;
     }
 
     /// <summary>

@@ -90,12 +90,12 @@ namespace ObriVia.Injected.SFV
                 // The base address is the first thing in the memory
                 var baseAddress = process.MainModule.BaseAddress.ToInt64();
                 // The module memory size is the entire size of the program in memory,
-                // so subtracting the size of the module from the base address gives
+                // so adding the size of the module to the base address gives
                 // the end address.
                 var moduleMemorySize = process.MainModule.ModuleMemorySize;
                 // For example, a base of 0x140000000 and a module size of 0x1000 give an end of
                 // 0x140001000, since the size is added.
-                var endAddress = (moduleMemorySize + baseAddress);
+                var endAddress = moduleMemorySize + baseAddress;
                 Communication.WriteLine(
                     $"\n\tProcess = {process.ProcessName}" +
                     $"\n\tBase Address = {baseAddress}" +
@@ -188,14 +188,14 @@ namespace ObriVia.Injected.SFV
                 // remoting call returns at once. The lock lets one message finish before the next
                 // is spoken on the shared synthesizer. The volume of 40 is on the synthesizer's 0
                 // to 100 scale.
-                var tts = new Thread((ThreadStart)(() =>
+                var tts = new Thread(() =>
                 {
                     lock (_speech)
                     {
                         _speech.Volume = 40;
                         _speech.Speak(testMessage.Message);
                     }
-                }));
+                });
                 tts.SetApartmentState(ApartmentState.STA);
                 tts.Start();
                 lock (Locks.RenderLocker)

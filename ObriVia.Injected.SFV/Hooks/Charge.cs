@@ -30,22 +30,22 @@ public static class Charge
 		Delegates.Charge(address);
 
 		// A zero at offset 0x28C marks player 1; any other value is treated as player 2.
-		int p = (Memory.ReadIntFromMemory(address + 0x28C) == 0 ? 1 : 2);
+		int player = Memory.ReadIntFromMemory(address + 0x28C) == 0 ? 1 : 2;
 
-		if (p == 1)
+		if (player == 1)
 		{
 			_p1Charges = new List<int>();
 
 			// The slots are 0x10 apart, from 0x3A8 up to 0x3E8, which gives five entries.
 			for (int i = 0x3A8; i < 0x3F8; i += 0x10)
 			{
-				int val = Memory.ReadIntFromMemory(address + i);
+				int value = Memory.ReadIntFromMemory(address + i);
 
-				if (val > 0)
+				if (value > 0)
 				{
 					// Positive raw values are divided by 0xFFFF using integer division, so 0x1FFFE
 					// gives 2; zero or negative values give 0.
-					_p1Charges.Add(val / 0xFFFF);
+					_p1Charges.Add(value / 0xFFFF);
 				}
 				else
 				{
@@ -60,11 +60,11 @@ public static class Charge
 
 			for (int i = 0x3A8; i < 0x3F8; i += 0x10)
 			{
-				int val = Memory.ReadIntFromMemory(address + i);
+				int value = Memory.ReadIntFromMemory(address + i);
 
-				if (val > 0)
+				if (value > 0)
 				{
-					_p2Charges.Add(val / 0xFFFF);
+					_p2Charges.Add(value / 0xFFFF);
 
 				}
 				else

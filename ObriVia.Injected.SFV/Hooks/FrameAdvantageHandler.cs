@@ -13,16 +13,16 @@ namespace ObriVia.Injected.SFV.Hooks;
 public class FrameAdvantageHandler : BaseHook<FrameAdvantageHandler>
 {
 	[UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode, SetLastError = true)]
-	private delegate int DFrameAdvantage(long val1);
+	private delegate int DFrameAdvantage(long address);
 
 	private static DFrameAdvantage? _frameAdvantage;
 
-	public delegate void FrameAdvantageCalledEventHandler(long val1, int p1Val, int p2Val, int p1Advantage,
+	public delegate void FrameAdvantageCalledEventHandler(long address, int p1Val, int p2Val, int p1Advantage,
 		int p2Advantage);
 
 	public static event FrameAdvantageCalledEventHandler? FrameAdvantageCalled;
 
-	private static int FrameAdvantageHook(long val1)
+	private static int FrameAdvantageHook(long address)
 	{
 		var result = 0;
 
@@ -41,20 +41,20 @@ public class FrameAdvantageHandler : BaseHook<FrameAdvantageHandler>
 			return result;
 		}
 
-		result = _frameAdvantage(val1);
+		result = _frameAdvantage(address);
 
-		var p1Timer = val1 + 0xC0 + 0x34;
-		var p2Timer = p1Timer + 0x38;
+		var p1TimerAddress = address + 0xC0 + 0x34;
+		var p2TimerAddress = p1TimerAddress + 0x38;
 
-		var p1Val = Memory.ReadIntFromMemory(p1Timer);
-		var p2Val = Memory.ReadIntFromMemory(p2Timer);
+		var p1Val = Memory.ReadIntFromMemory(p1TimerAddress);
+		var p2Val = Memory.ReadIntFromMemory(p2TimerAddress);
 
 		// A value of -1 gives -1000 for that player; otherwise it is the other timer minus its
 		// own, so P1 3 and P2 5 give P1 +2 and P2 -2.
 		var p1Advantage = p1Val == -1 ? -1000 : -p1Val + p2Val;
 		var p2Advantage = p2Val == -1 ? -1000 : -p2Val + p1Val;
 
-		FrameAdvantageCalled?.Invoke(val1, p1Val, p2Val, p1Advantage, p2Advantage);
+		FrameAdvantageCalled?.Invoke(address, p1Val, p2Val, p1Advantage, p2Advantage);
 
 		// The original's result is passed back unchanged to the game's caller.
 		return result;

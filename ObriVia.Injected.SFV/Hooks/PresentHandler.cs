@@ -69,7 +69,7 @@ namespace ObriVia.Injected.SFV.Hooks
             // on every frame.
             _constantBuffer = new Buffer(device,
                                             buffer,
-                                            (bufferSize * 3),
+                                            bufferSize * 3,
                                             ResourceUsage.Dynamic,
                                             BindFlags.ConstantBuffer,
                                             CpuAccessFlags.Write,
@@ -244,11 +244,11 @@ namespace ObriVia.Injected.SFV.Hooks
                 bufferData.Write(Matrix.Identity);
                 // Builds a rotation from the camera angles given in degrees, with pitch and roll
                 // negated. It is used only to turn the look and up vectors.
-                SlimDX.Matrix worldMatrix = Matrix.RotationYawPitchRoll(Common.Utilities.Drawing.DegreesToRadians(currentCameraInfo.Yaw), Common.Utilities.Drawing.DegreesToRadians(-currentCameraInfo.Pitch), Common.Utilities.Drawing.DegreesToRadians(-currentCameraInfo.Roll));
+                Matrix cameraRotation = Matrix.RotationYawPitchRoll(Drawing.DegreesToRadians(currentCameraInfo.Yaw), Drawing.DegreesToRadians(-currentCameraInfo.Pitch), Drawing.DegreesToRadians(-currentCameraInfo.Roll));
 
                 // Rotates +Z to get the look direction and +Y to get the up direction.
-                Vector3 lookVector = Vector3.TransformCoordinate(new Vector3(0, 0, 1), worldMatrix);
-                Vector3 upVector = Vector3.TransformCoordinate(Vector3.UnitY, worldMatrix);
+                Vector3 lookVector = Vector3.TransformCoordinate(new Vector3(0, 0, 1), cameraRotation);
+                Vector3 upVector = Vector3.TransformCoordinate(Vector3.UnitY, cameraRotation);
                 // The view target is one unit past the camera's Target, along the look direction.
                 Vector3 target = currentCameraInfo.Target + lookVector;
 
@@ -261,7 +261,7 @@ namespace ObriVia.Injected.SFV.Hooks
                 // vertical: 2·atan(tan(h/2)·H/W). At zoom 90 on 1920x1080 this gives about 58.7°.
                 // The near plane is 0.1 and the far plane 100.
                 var projectionMatrix = Matrix.PerspectiveFovLH(
-                    (float)(2 * Math.Atan(Math.Tan(Common.Utilities.Drawing.DegreesToRadians(currentCameraInfo.Zoom) / 2) * (viewport.Height / viewport.Width))),
+                    (float)(2 * Math.Atan(Math.Tan(Drawing.DegreesToRadians(currentCameraInfo.Zoom) / 2) * (viewport.Height / viewport.Width))),
                     viewport.Width / viewport.Height, 0.1f, 100f);
                 // Both matrices are transposed because HLSL packs constant-buffer matrices
                 // column-major by default, while SlimDX matrices are row-major.
@@ -279,8 +279,8 @@ namespace ObriVia.Injected.SFV.Hooks
 
                 // Flushes text queued by subscribers while the overlay's render target is still
                 // bound.
-                if (Common.Utilities.Drawing.Sprite != null)
-                    Common.Utilities.Drawing.Sprite.Flush();
+                if (Drawing.Sprite != null)
+                    Drawing.Sprite.Flush();
 
                 //we also have to reset the context to its original state.
                 _context.VertexShader.Set(originalVertexShader);

@@ -433,11 +433,11 @@ namespace ObriVia.Injected.SFV.Shared
 
             // IndexOf returns the first match, so two entries with the same address are both
             // labelled with the earlier slot's name.
-            var results1 = string.Join("\n\t", d3D11VTblAddresses.Select(address => address.ToString("X") + " - " + (D3D11DeviceVTbl) d3D11VTblAddresses.IndexOf(address)));
-            var results2 = string.Join("\n\t", dxgiSwapChainVTblAddresses.Select(address => address.ToString("X") + " - " + (DXGISwapChainVTbl) dxgiSwapChainVTblAddresses.IndexOf(address)));
+            var d3D11VTblLog = string.Join("\n\t", d3D11VTblAddresses.Select(address => address.ToString("X") + " - " + (D3D11DeviceVTbl) d3D11VTblAddresses.IndexOf(address)));
+            var dxgiSwapChainVTblLog = string.Join("\n\t", dxgiSwapChainVTblAddresses.Select(address => address.ToString("X") + " - " + (DXGISwapChainVTbl) dxgiSwapChainVTblAddresses.IndexOf(address)));
             Communication.WriteLine("\nd3d11VTblAddresses: " +
-                                    "\n" + results1 + "\n\ndxgiSwapChainVTblAddresses: " +
-                                    "\n" + results2);
+                                    "\n" + d3D11VTblLog + "\n\ndxgiSwapChainVTblAddresses: " +
+                                    "\n" + dxgiSwapChainVTblLog);
 
             // Only the addresses are needed, so the throwaway chain, device and window are released.
             swapChain.Dispose();
@@ -446,7 +446,7 @@ namespace ObriVia.Injected.SFV.Shared
 
             // Present's slot in DXGISwapChainVTbl selects its entry from the throwaway chain's
             // table, and that entry is returned as a 64-bit number.
-            return ((IntPtr)dxgiSwapChainVTblAddresses[(int)DXGISwapChainVTbl.Present]).ToInt64();
+            return dxgiSwapChainVTblAddresses[(int)DXGISwapChainVTbl.Present].ToInt64();
         }
 
         public static void Init()

@@ -95,7 +95,7 @@ namespace ObriVia.Injected.SFV.Features.OnScreenDisplay
         /// recovery values are shifted into the _prev fields before being overwritten, which keeps
         /// one report of history.
         /// </summary>
-        private void FrameAdvantage_FrameAdvantageCalled(long val1, int p1Val, int p2Val, int p1Advantage, int p2Advantage)
+        private void FrameAdvantage_FrameAdvantageCalled(long address, int p1Val, int p2Val, int p1Advantage, int p2Advantage)
         {
             _p1Advantage = p1Advantage;
             _prevP1IASA = _p1IASA;

@@ -41,7 +41,7 @@ namespace ObriVia.Injected.SFV.Features.SpeedControl
         private void SpeedControl_SpeedControlCalled(SpeedControlEventArgs e)
         {
             e.OverrideSpeed = true;
-            e.SpeedValue = (int)((decimal)e.SpeedValue * (decimal)Shared.Communication.Interface.SpeedControlSettings.Speed);
+            e.SpeedValue = (int)(e.SpeedValue * Communication.Interface.SpeedControlSettings.Speed);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace ObriVia.Injected.SFV.Features.TechToSpeech
         /// Shifts the current values into _prev before storing the new ones, so the frame-counter
         /// handler can tell when a recovery value changes.
         /// </summary>
-        private void FrameAdvantage_FrameAdvantageCalled(long val1, int p1Val, int p2Val, int p1Advantage, int p2Advantage)
+        private void FrameAdvantage_FrameAdvantageCalled(long address, int p1Val, int p2Val, int p1Advantage, int p2Advantage)
         {
             _prevP1IASA = _p1IASA;
             _p1IASA = p1Val;
