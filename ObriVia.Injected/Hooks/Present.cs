@@ -57,7 +57,7 @@ namespace ObriVia.Injected.Hooks
         /// <param name="constantBuffer">The constant buffer object that holds the values passed to the vertex shader.</param>
         /// <param name="worldViewProjection">The combined world space, view space, and projection space matrix. This allows you to convert any point in 3d space to a 2d point on the Direct3D surface.</param>
         public delegate void PresentCalledEventHandler(Device device, InputLayout layout, Viewport viewPort, Buffer constantBuffer,
-            SlimDX.Matrix worldViewProjection);
+            Matrix worldViewProjection);
 
         /// <summary>
         /// Event for when the Present function is called.
@@ -78,7 +78,7 @@ namespace ObriVia.Injected.Hooks
             stream.Position = 0;
             // Dynamic usage with CPU write access is what allows the per-frame map with
             // WriteDiscard.
-            _constantBuffer = new SlimDX.Direct3D11.Buffer(device, stream, (size*3), ResourceUsage.Dynamic, BindFlags.ConstantBuffer, CpuAccessFlags.Write,
+            _constantBuffer = new Buffer(device, stream, (size*3), ResourceUsage.Dynamic, BindFlags.ConstantBuffer, CpuAccessFlags.Write,
                                      ResourceOptionFlags.None, 0);
             stream.Close();
         }
@@ -131,9 +131,9 @@ namespace ObriVia.Injected.Hooks
 
 
             
-            Viewport[] view = new Viewport[1];
-            _context.Rasterizer.GetViewports(view);
-            Viewport viewPort = view[0];
+            Viewport[] viewports = new Viewport[1];
+            _context.Rasterizer.GetViewports(viewports);
+            Viewport viewPort = viewports[0];
 
             // No culling and no depth clipping, so overlay triangles draw regardless of winding. The
             // game's own state is put back before the real Present.
@@ -172,14 +172,14 @@ namespace ObriVia.Injected.Hooks
 
             DataStream dataStream = _context.MapSubresource(_constantBuffer, MapMode.WriteDiscard, MapFlags.None).Data;
 
-            SlimDX.Matrix world = SlimDX.Matrix.Identity;
+            Matrix world = Matrix.Identity;
             // Yaw comes from AngleX, pitch from negated AngleY and roll from negated Roll, all
             // converted from degrees; forward is rotated +Z and up is rotated +Y.
             Matrix rotateCamera = Matrix.RotationYawPitchRoll(Drawing.DegreesToRadians(camera.AngleX), Drawing.DegreesToRadians(-camera.AngleY), Drawing.DegreesToRadians(-camera.Roll));
             Vector3 lookAt = Vector3.TransformCoordinate(new Vector3(0,0,1), rotateCamera);
             Vector3 up = Vector3.TransformCoordinate(Vector3.UnitY, rotateCamera);
             Vector3 target = camera.Position + lookAt;
-            Matrix view1 = Matrix.LookAtLH(camera.Position, target, up);
+            Matrix view = Matrix.LookAtLH(camera.Position, target, up);
             // Zoom is taken as a horizontal field of view and turned into a vertical one. Example:
             // Zoom 90 at 1920x1080 gives tan 45° = 1, times 0.5625, atan ≈ 29.4°, doubled ≈ 58.7°.
             Matrix projection = Matrix.PerspectiveFovLH(
@@ -189,7 +189,7 @@ namespace ObriVia.Injected.Hooks
             // Transposed because HLSL packs constant-buffer matrices column-major by default,
             // while SlimDX matrices are row-major.
             dataStream.Write(Matrix.Transpose(world));
-            dataStream.Write(Matrix.Transpose(view1));
+            dataStream.Write(Matrix.Transpose(view));
             dataStream.Write(Matrix.Transpose(projection));
        
 
@@ -200,7 +200,7 @@ namespace ObriVia.Injected.Hooks
 
             // The same product on the CPU in row-vector order, for handlers that project world
             // points onto the viewport.
-            Matrix worldViewProjection = world * view1 * projection;
+            Matrix worldViewProjection = world * view * projection;
             
             if (PresentCalled != null)
             {

@@ -94,14 +94,14 @@ namespace ObriVia.Injected.OSD
     private void Present_PresentCalled(Device device, InputLayout layout, Viewport viewPort, SlimDX.Direct3D11.Buffer constantBuffer, Matrix worldViewProjection)
     {
       // Draw frame advantage data
-      var hitActionColor = _p1Advantage < 0 ? Drawing.StrikeHitBoxColor : Drawing.HurtBoxColor;
-      var fontsize = 30;
-      var fontsize2 = 50;
+      var advantageTextColor = _p1Advantage < 0 ? Drawing.StrikeHitBoxColor : Drawing.HurtBoxColor;
+      var fontSize = 30;
+      var advantageFontSize = 50;
       // X positions are five, six and seven twelfths of the width: at 1920 wide, P1's value sits
       // at 800, the advantage at 960 and P2's value at 1120, all at one fifth of the height.
-      Drawing.DrawText(_p1IASA.ToString(), new Vector2(viewPort.Width / 12f * 5, viewPort.Height / 5), Drawing.TextColor, fontsize, device); 
-      Drawing.DrawText(_p2IASA.ToString(), new Vector2(viewPort.Width / 12f * 7, viewPort.Height / 5), Drawing.TextColor, fontsize, device);
-      Drawing.DrawText(_p1Advantage.ToString(), new Vector2(viewPort.Width / 12f * 6, viewPort.Height / 5), hitActionColor, fontsize2, device); 
+      Drawing.DrawText(_p1IASA.ToString(), new Vector2(viewPort.Width / 12f * 5, viewPort.Height / 5), Drawing.TextColor, fontSize, device); 
+      Drawing.DrawText(_p2IASA.ToString(), new Vector2(viewPort.Width / 12f * 7, viewPort.Height / 5), Drawing.TextColor, fontSize, device);
+      Drawing.DrawText(_p1Advantage.ToString(), new Vector2(viewPort.Width / 12f * 6, viewPort.Height / 5), advantageTextColor, advantageFontSize, device); 
 
       // Distance bar
       Box frame = new Box{
@@ -114,15 +114,15 @@ namespace ObriVia.Injected.OSD
       // The gap is the absolute X difference. The bar above runs 0.1 down in Y from the lower
       // player's Y, and in Z from the smaller X plus 0.1 to the larger X minus 0.1, so game X is
       // drawn along Z.
-      float seperationDistance = Math.Max(_p1PosX, _p2PosX) - Math.Min(_p1PosX, _p2PosX);
+      float separationDistance = Math.Max(_p1PosX, _p2PosX) - Math.Min(_p1PosX, _p2PosX);
       Color distanceColor = Drawing.ProximityBoxColor;
       // Below 1 uses StrikeHitBoxColor, above 2 uses HurtBoxColor, and 1 to 2 inclusive keeps
       // ProximityBoxColor, so a gap of 1.5 stays ProximityBoxColor.
-      if (seperationDistance < 1)
+      if (separationDistance < 1)
       {
         distanceColor = Drawing.StrikeHitBoxColor;
       }
-      if (seperationDistance > 2)
+      if (separationDistance > 2)
       {
         distanceColor = Drawing.HurtBoxColor;
       }
@@ -131,7 +131,7 @@ namespace ObriVia.Injected.OSD
       Drawing.DrawBoxFilled(device, layout, frame, distanceColor);
       // The label is anchored 40% of the way from B to D; "##.00" always shows two decimals, so
       // 1.5 prints as 1.50 and 0.25 as .25.
-      Drawing.DrawTextInGameSpace("Dist: " + seperationDistance.ToString("##.00"), Vector3.Lerp(frame.B, frame.D, 0.4f), Drawing.TextColor, worldViewProjection, viewPort, 16, device);
+      Drawing.DrawTextInGameSpace("Dist: " + separationDistance.ToString("##.00"), Vector3.Lerp(frame.B, frame.D, 0.4f), Drawing.TextColor, worldViewProjection, viewPort, 16, device);
 
       // Lines
       var leftLine = frame.A;

@@ -187,8 +187,8 @@ namespace ObriVia.Injected.Utilities
       DrawBoxFilled(device, layout, box, mainColor);
       DrawBox(device, layout, box, lineColor);
 
-      var lines = new List<Vector3>();
-      var lines2 = new List<Vector3>();
+      var pointsA = new List<Vector3>();
+      var pointsB = new List<Vector3>();
 
       // Beginning to the middle
       var pos = box.B;
@@ -196,7 +196,7 @@ namespace ObriVia.Injected.Utilities
       // to D, or the walk adds no points; lineDistance must be positive, or the loops never end.
       while (pos.Z < box.C.Z)
       {
-        lines.Add(pos);
+        pointsA.Add(pos);
         pos.Z += lineDistance;
       }
 
@@ -204,7 +204,7 @@ namespace ObriVia.Injected.Utilities
       pos = box.C;
       while (pos.Y > box.D.Y)
       {
-        lines.Add(pos);
+        pointsA.Add(pos);
         pos.Y -= lineDistance;
       }
 
@@ -212,7 +212,7 @@ namespace ObriVia.Injected.Utilities
       pos = box.B;
       while (pos.Y > box.A.Y)
       {
-        lines2.Add(pos);
+        pointsB.Add(pos);
         pos.Y -= lineDistance;
       }
 
@@ -220,19 +220,19 @@ namespace ObriVia.Injected.Utilities
       pos = box.A;
       while (pos.Z < box.D.Z)
       {
-        lines2.Add(pos);
+        pointsB.Add(pos);
         pos.Z += lineDistance;
       }
 
       // With a Z span of 1.0 from B to C and lineDistance 0.25, the first walk adds points at
       // offsets 0, 0.25, 0.5 and 0.75; each pair is then drawn with its own two-vertex buffer and
       // draw call.
-      for (int i = 0; i < lines.Count; i++)
+      for (int i = 0; i < pointsA.Count; i++)
       {
         using var vertices = new DataStream(32 * 2, true, true);
-        vertices.Write(Vector3ToVector4(lines2[i]));
+        vertices.Write(Vector3ToVector4(pointsB[i]));
         vertices.Write(lineColor);
-        vertices.Write(Vector3ToVector4(lines[i]));
+        vertices.Write(Vector3ToVector4(pointsA[i]));
         vertices.Write(lineColor);
         vertices.Position = 0;
         using (var boxBuffer = new Buffer(device, vertices, 32 * 2, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
@@ -285,8 +285,8 @@ namespace ObriVia.Injected.Utilities
           if (!TextBlockRendererDictionary.ContainsKey(i))
           {
             Communication.Interface.WriteConsole($"Creating TextBlockRenderer with font size {i}.");
-            var textblockRenderer_arial16 = new TextBlockRenderer(Sprite, "Arial", FontWeight.Bold, FontStyle.Normal, FontStretch.Normal, i);
-            TextBlockRendererDictionary.Add(i, textblockRenderer_arial16);
+            var blockRenderer = new TextBlockRenderer(Sprite, "Arial", FontWeight.Bold, FontStyle.Normal, FontStretch.Normal, i);
+            TextBlockRendererDictionary.Add(i, blockRenderer);
           }
         }
       }
@@ -296,8 +296,8 @@ namespace ObriVia.Injected.Utilities
       if (!TextBlockRendererDictionary.ContainsKey(fontSize))
       {
         Communication.Interface.WriteConsole($"Creating TextBlockRenderer with font size {fontSize}.");
-        var textblockRenderer_arial16 = new TextBlockRenderer(Sprite, "Arial", FontWeight.Bold, FontStyle.Normal, FontStretch.Normal, fontSize);
-        TextBlockRendererDictionary.Add(fontSize, textblockRenderer_arial16);
+        var blockRenderer = new TextBlockRenderer(Sprite, "Arial", FontWeight.Bold, FontStyle.Normal, FontStretch.Normal, fontSize);
+        TextBlockRendererDictionary.Add(fontSize, blockRenderer);
       }
 
       return TextBlockRendererDictionary[fontSize].DrawString(text, new System.Drawing.Rectangle((int)(position.X - fontSize / 2), (int)position.Y, (int)fontSize, (int)fontSize), SpriteTextRenderer.TextAlignment.HorizontalCenter, color);

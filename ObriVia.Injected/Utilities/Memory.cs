@@ -141,35 +141,35 @@ namespace ObriVia.Injected.Utilities
     }
 
     /// <summary>
-    /// Scans linearly from Start up to End minus the pattern length. A byte index listed in
-    /// SkipBytes matches any value; for the hitbox pattern that is indices 14 to 17. BytesToFind
+    /// Scans linearly from start up to end minus the pattern length. A byte index listed in
+    /// skipBytes matches any value; for the hitbox pattern that is indices 14 to 17. bytesToFind
     /// must not be empty, because its first byte is always read.
     /// </summary>
-    public static long ScanForBytes(byte[] BytesToFind, int[] SkipBytes, long Start, long End)
+    public static long ScanForBytes(byte[] bytesToFind, int[] skipBytes, long start, long end)
     {
       // Modify the end to take into account the length of the byte array so we don't run off
       // top of our ROM.
-      End -= BytesToFind.Length;
+      end -= bytesToFind.Length;
 
-      for(var i = Start; i <= End; i++)
+      for(var i = start; i <= end; i++)
       {
         // If our first byte matches, go ahead and pull a byte array to see if they match.
-        // There can be values that will change on the fly. This is where the SkipBytes array
+        // There can be values that will change on the fly. This is where the skipBytes array
         // comes into play.
-        if (ReadByteFromMemory(i) == BytesToFind[0])
+        if (ReadByteFromMemory(i) == bytesToFind[0])
         {
-          var testBytes = ReadArrayOfBytesFromMemory(i, BytesToFind.Length);
-          var FoundMismatch = false;
+          var testBytes = ReadArrayOfBytesFromMemory(i, bytesToFind.Length);
+          var foundMismatch = false;
           for (var j = 0; j < testBytes.Length; j++)
           {
-            if(!SkipBytes.Contains(j) && (testBytes[j] != BytesToFind[j]))
+            if(!skipBytes.Contains(j) && (testBytes[j] != bytesToFind[j]))
             {
-              FoundMismatch = true;
+              foundMismatch = true;
               break;
             }
           }
 
-          if (!FoundMismatch)
+          if (!foundMismatch)
           {
             Interface.WriteConsole("Scan complete, found Address: " + i.ToString("X"));
             return i;
