@@ -291,7 +291,7 @@ namespace ObriVia.Common.Utilities
 
                 stream.Position = 0;
 
-                    using (var vertices = new Buffer(device, stream, 64, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
+                using (var vertices = new Buffer(device, stream, 64, ResourceUsage.Default, BindFlags.VertexBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0))
                 {
                     context.InputAssembler.InputLayout = layout;
                     context.InputAssembler.PrimitiveTopology = PrimitiveTopology.LineList;
